@@ -6,6 +6,16 @@ namespace ralvario
 {
     public class Explorers
     {
+        public Explorers(Microsoft.Office.Interop.Outlook.Explorers explorers)
+        {
+            _WrappedExplorers = new Dictionary<System.Guid, ExplorerWrapper>();
+            _Explorers = explorers;
+            for (int i = 1; i <= _Explorers.Count; i++)
+            {
+                _Explorers_NewExplorer(_Explorers[i]);
+            }
+            _Explorers.NewExplorer += new ExplorersEvents_NewExplorerEventHandler(_Explorers_NewExplorer);
+        }
         ~Explorers()
         {
             _WrappedExplorers.Clear();

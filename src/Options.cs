@@ -448,8 +448,8 @@ namespace ralvario
         }
 
         /// <summary>
-        /// Toggles Enabled, not Visible. The activation fields and the About and Help buttons are
-        /// not affected.
+        /// Toggles Enabled, not Visible. The activation fields and the About, Help and Register
+        /// buttons are not affected.
         /// </summary>
         private void setVisible(bool vis)
         {
@@ -635,6 +635,7 @@ namespace ralvario
             this.folderBrowserDialog2 = new System.Windows.Forms.FolderBrowserDialog();
             this.AboutBtn = new System.Windows.Forms.Button();
             this.HelpBtn = new System.Windows.Forms.Button();
+            this.RegisterBtn = new System.Windows.Forms.Button();
             this.subDirPathTextbox = new System.Windows.Forms.TextBox();
             this.subDirPathLabel = new System.Windows.Forms.Label();
             this.sizeTextbox = new System.Windows.Forms.TextBox();
@@ -873,6 +874,16 @@ namespace ralvario
             this.HelpBtn.UseVisualStyleBackColor = true;
             this.HelpBtn.Click += new System.EventHandler(this.HelpBtn_Click);
             // 
+            // RegisterBtn
+            // 
+            this.RegisterBtn.Location = new System.Drawing.Point(334, 152);
+            this.RegisterBtn.Name = "RegisterBtn";
+            this.RegisterBtn.Size = new System.Drawing.Size(75, 23);
+            this.RegisterBtn.TabIndex = 23;
+            this.RegisterBtn.Text = "Register";
+            this.RegisterBtn.UseVisualStyleBackColor = true;
+            this.RegisterBtn.Click += new System.EventHandler(this.RegisterBtn_Click);
+            // 
             // subDirPathTextbox
             // 
             this.subDirPathTextbox.Location = new System.Drawing.Point(94, 206);
@@ -977,6 +988,7 @@ namespace ralvario
             this.Controls.Add(this.subDirPathLabel);
             this.Controls.Add(this.s3configGroup);
             this.Controls.Add(this.HelpBtn);
+            this.Controls.Add(this.RegisterBtn);
             this.Controls.Add(this.AboutBtn);
             this.Controls.Add(this.detachEmbeddedCheckbox);
             this.Controls.Add(this.autoDetachCheckbox);
@@ -1019,6 +1031,7 @@ namespace ralvario
         private FolderBrowserDialog folderBrowserDialog2;
         private Button AboutBtn;
         private Button HelpBtn;
+        private Button RegisterBtn;
         private TextBox subDirPathTextbox;
         private Label subDirPathLabel;
         private TextBox sizeTextbox;

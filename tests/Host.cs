@@ -43,6 +43,7 @@ namespace Tests
         {
             Registry.CurrentUser.DeleteSubKeyTree(LicenseMan.registry2, false);
             setup();
+            foreach (string key in keys()) s3.DeleteObject(Bucket, key);
             write(settings);
             Config.enterprisefeature = true;
             Inbox = App.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox).Items;
@@ -103,10 +104,13 @@ namespace Tests
             return answer(f => f.DialogResult = result, action);
         }
 
+        /// <summary>The texts of the windows answered so far by the running answer.</summary>
+        public static List<string> shown;
+
         /// <summary>Runs the action and hands each window it opens to respond; gives their texts.</summary>
         public static List<string> answer(Action<Form> respond, Action action)
         {
-            List<string> texts = new List<string>();
+            List<string> texts = shown = new List<string>();
             HashSet<Form> seen = new HashSet<Form>(System.Windows.Forms.Application.OpenForms.Cast<Form>());
             bool done = false;
             Thread watcher = new Thread(() =>
@@ -192,7 +196,6 @@ namespace Tests
             if (App.Explorers.Count > 0) Explorer.Close();
             Array custom = new object[0];
             Addin.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
-            foreach (string key in keys()) s3.DeleteObject(Bucket, key);
         }
     }
 }

@@ -5,9 +5,9 @@ using System.Collections.Generic;
 
 namespace Microsoft.Office.Core
 {
-    public enum MsoBarPosition { msoBarLeft = 0, msoBarTop = 1, msoBarRight = 2, msoBarBottom = 3, msoBarFloating = 4 }
+    public enum MsoBarPosition { msoBarTop = 1, msoBarBottom = 3 }
     public enum MsoControlType { msoControlButton = 1 }
-    public enum MsoButtonStyle { msoButtonAutomatic = 0, msoButtonIcon = 1, msoButtonCaption = 2, msoButtonIconAndCaption = 3 }
+    public enum MsoButtonStyle { msoButtonIconAndCaption = 3 }
 
     public delegate void _CommandBarButtonEvents_ClickEventHandler(CommandBarButton Ctrl, ref bool CancelDefault);
 

@@ -193,6 +193,7 @@ namespace Tests
                 mail.SenderName = "Ann";
                 mail.HTMLBody = "<html><body><img src=\"cid:p.png\"></body></html>";
                 mail.Attachments.Add(Host.file("p.png", 20000));
+                mail.Attachments.Add(Host.file("doc.bin", 20000));
                 mail.Save();
                 host.select(mail);
                 host.click("Detach");
@@ -200,12 +201,15 @@ namespace Tests
 
                 Assert.Equal(0, mail.Attachments.Count);
                 Assert.StartsWith("<html><body><img src=\"https://ralvario-tests.s3.amazonaws.com:443/", mail.HTMLBody);
+                Assert.Contains("\"><p>doc.bin (20 KB): <a href=\"https://ralvario-tests.s3.amazonaws.com:443/", mail.HTMLBody);
+                Assert.EndsWith("</a></p></body></html>", mail.HTMLBody);
                 Assert.Equal(File.ReadAllBytes(Host.file("p.png", 20000)), Host.get(subdir("pic") + "/p.png"));
 
                 host.click("ReAttach");
                 Assert.True(Host.waitFor(() => !detached(mail)));
                 Assert.Equal("<html><body><img src=\"cid:p.png\"></body></html>", mail.HTMLBody);
                 Assert.Equal(File.ReadAllBytes(Host.file("p.png", 20000)), bytes(mail.Attachments[1]));
+                Assert.Equal("doc.bin", mail.Attachments[2].FileName);
             }
         }
 

@@ -21,7 +21,7 @@ namespace Tests
             return File.ReadAllBytes(path);
         }
 
-        static string subdir(string subject)
+        internal static string subdir(string subject)
         {
             return DateTime.Now.ToString("yyyy_MM_dd") + "_Ann_" + subject;
         }

@@ -48,7 +48,7 @@ namespace Tests
                 MailItem mail = host.deliver("sizes", Host.file("2048.bin", 2048), Host.file("2049.bin", 2049));
                 Assert.Equal("2048.bin", mail.Attachments[1].FileName);
                 Assert.Equal(1, mail.Attachments.Count);
-                Assert.Equal(new[] { DateTime.Now.ToString("yyyy_MM_dd") + "_Ann_sizes/2049.bin" }, Host.keys());
+                Assert.Equal(new[] { JobTests.subdir("sizes") + "/2049.bin" }, Host.keys());
 
                 MailItem small = host.deliver("small", Host.file("s.bin", 100));
                 Assert.Equal("Hello", small.Body);

@@ -54,8 +54,8 @@ namespace ralvario
                     localcache = (String)key.GetValue("localcache", null);
                     subDirPath = (String)key.GetValue("subDirPath", "%Y_%M_%D_%A_%S");
                     minSize = (Int32)key.GetValue("minSize", 10);
-                    encrypt = (Int32)key.GetValue("encrypt", 0) > 0;
-                    compress = (Int32)key.GetValue("compress", 0) > 0;
+                    encrypt = enterprisefeature && (Int32)key.GetValue("encrypt", 0) > 0;
+                    compress = enterprisefeature && (Int32)key.GetValue("compress", 0) > 0;
                     randomkey = (Int32)key.GetValue("randomkey", 0) > 0;
                     encryptkey = (String)key.GetValue("encryptkey", null);
                     awsAccessKeyId = decrypt((String)key.GetValue("AWSAccessKey", null));

@@ -179,6 +179,25 @@ namespace Tests
         }
 
         [Fact]
+        public void EnterpriseOptionsAreOffWithoutTheEnterpriseLicence()
+        {
+            using (Host host = new Host("compress", 1, "encrypt", 1, "encryptkey", "pw"))
+            {
+                Config.enterprisefeature = false;
+                try
+                {
+                    Config.init();
+                    MailItem mail = host.deliver("plain", Host.file("p.bin", 20000));
+                    host.select(mail);
+                    host.click("Detach");
+                    Assert.True(Host.waitFor(() => mail.UserProperties.Find("RalvaRioCloud") != null));
+                }
+                finally { Config.enterprisefeature = true; }
+                Assert.Equal(new[] { JobTests.subdir("plain") + "/p.bin" }, Host.keys());
+            }
+        }
+
+        [Fact]
         public void DetachOfOneMailShowsWhyItFailed()
         {
             using (Host host = new Host("enable", 0))

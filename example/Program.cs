@@ -1,8 +1,11 @@
 // The host's part: a small program that plays Outlook for the add-in. It creates the stand-in
 // Application with an inbox, starts the add-in through OnConnection, opens an explorer, and then
-// reads typed commands from standard input, one a line.
+// reads typed commands from standard input, one a line, pumping Windows Forms' messages while it
+// waits, as Outlook's UI thread does.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Extensibility;
 using Microsoft.Office.Core;
@@ -24,8 +27,17 @@ namespace example
             explorer.Activate();
 
             Console.WriteLine("commands: mail SUBJECT FILE... | html SUBJECT IMAGE... | select N... | click TAG | show | options | quit");
+            BlockingCollection<string> lines = new BlockingCollection<string>();
+            Thread reader = new Thread(() =>
+            {
+                string typed;
+                while ((typed = Console.ReadLine()) != null) lines.Add(typed);
+                lines.CompleteAdding();
+            });
+            reader.IsBackground = true;
+            reader.Start();
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while ((line = nextLine(lines)) != null)
             {
                 string[] words = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length == 0) continue;
@@ -84,6 +96,18 @@ namespace example
                     Console.WriteLine("error: " + ex.Message);
                 }
             }
+        }
+
+        /// <summary>The next typed line, or null at the end of input; messages are pumped while it waits.</summary>
+        static string nextLine(BlockingCollection<string> lines)
+        {
+            string line;
+            while (!lines.TryTake(out line, 20))
+            {
+                if (lines.IsCompleted) return null;
+                System.Windows.Forms.Application.DoEvents();
+            }
+            return line;
         }
 
         /// <summary>Tools > Options: the pages the add-ins added, with OK applying them.</summary>

@@ -26,7 +26,7 @@ namespace Tests
             return DateTime.Now.ToString("yyyy_MM_dd") + "_Ann_" + subject;
         }
 
-        static bool detached(MailItem mail)
+        internal static bool detached(MailItem mail)
         {
             return mail.UserProperties.Find("RalvaRioCloud") != null;
         }

@@ -190,7 +190,7 @@ namespace Tests
                     MailItem mail = host.deliver("plain", Host.file("p.bin", 20000));
                     host.select(mail);
                     host.click("Detach");
-                    Assert.True(Host.waitFor(() => mail.UserProperties.Find("RalvaRioCloud") != null));
+                    Assert.True(Host.waitFor(() => JobTests.detached(mail)));
                 }
                 finally { Config.enterprisefeature = true; }
                 Assert.Equal(new[] { JobTests.subdir("plain") + "/p.bin" }, Host.keys());

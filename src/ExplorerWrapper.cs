@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using Microsoft.Office.Core;
 using System.ComponentModel;
+using System.Threading;
 
 namespace ralvario
 {
@@ -20,6 +21,8 @@ namespace ralvario
         private CommandBarButton _buttonViewLog = null;
         private string errlog;
         private Progress progress = null;
+        // the explorer's own thread, which alone changes errlog and the log button
+        private readonly SynchronizationContext uiContext = new WindowsFormsSynchronizationContext();
 
         public ExplorerWrapper(Explorer explorer)
         {
@@ -37,12 +40,16 @@ namespace ralvario
 
         private void AddNewErrMsg(string message)
         {
-            if (errlog != null && errlog.Length > 10000000) { //more than 10M
-                errlog = null;
-            }
-            errlog += System.DateTime.Now.ToShortTimeString() + ": " + message + '\n';
-            
-            _buttonViewLog.FaceId = 215;
+            // the workers of a several-mail run hand each entry to the explorer's thread
+            uiContext.Send(delegate
+            {
+                if (errlog != null && errlog.Length > 10000000) { //more than 10M
+                    errlog = null;
+                }
+                errlog += System.DateTime.Now.ToShortTimeString() + ": " + message + '\n';
+
+                _buttonViewLog.FaceId = 215;
+            }, null);
         }
 
         void viewlog_click(CommandBarButton Ctrl, ref bool CancelDefault)

@@ -161,7 +161,7 @@ namespace ralvario
             keyForSettings.SetValue("detachembedded", detachEmbeddedCheckbox.Checked, RegistryValueKind.DWord);
             keyForSettings.SetValue("localcache", dirPath, RegistryValueKind.String);
             keyForSettings.SetValue("subDirPath", this.subDirPathTextbox.Text, RegistryValueKind.String);
-            keyForSettings.SetValue("minSize", Convert.ToInt32(sizeTextbox.Text, 10), RegistryValueKind.DWord);
+            keyForSettings.SetValue("minSize", size, RegistryValueKind.DWord);
             // Without the enterprise feature these four values are not written, so any earlier
             // values stay in the registry.
             if (Config.enterprisefeature)
@@ -488,6 +488,7 @@ namespace ralvario
             {
                 Registration reg = new Registration();
                 reg.ShowDialog();
+                reg.Dispose();
             }
             catch (System.Exception ex)
             {
@@ -501,6 +502,7 @@ namespace ralvario
             {
                 About abt = new About();
                 abt.ShowDialog();
+                abt.Dispose();
             }
             catch (System.Exception ex)
             {
@@ -514,6 +516,7 @@ namespace ralvario
             {
                 Help hlp = new Help();
                 hlp.ShowDialog();
+                hlp.Dispose();
             }
             catch (System.Exception ex)
             {
@@ -533,6 +536,7 @@ namespace ralvario
             {
                 this.subDirPathTextbox.Text = subpath.textbox.Text;
             }
+            subpath.Dispose();
         }
 
         private void activateButton_Click(object sender, EventArgs e)

@@ -306,8 +306,14 @@ namespace ralvario
                         response.DecryptStream(encryptionKey, encryptionIV);
                     }
 
-                    response.StreamResponseToFile(rawfile);
-                    response.DataStream.Close();
+                    try
+                    {
+                        response.StreamResponseToFile(rawfile);
+                    }
+                    finally
+                    {
+                        response.DataStream.Close();
+                    }
                 }
             }
             catch (Exception x)
@@ -501,7 +507,9 @@ namespace ralvario
             int bpos = url.IndexOf(".s3.amazonaws.com:443/");
             if (bpos < 1) return false;
             int epos = url.IndexOf('?');
+            if (epos < 0) return false;
             int epos1 = url.Substring(epos).IndexOf('&');
+            if (epos1 < 16) return false;
             string avk = url.Substring(epos + 16, epos1 - 16);
             if (avk != Config.awsAccessKeyId)
             {

@@ -279,15 +279,15 @@ namespace ralvario
             if (_commandBar != null)
             {
                 // store the command bar's position in system registry
-                Microsoft.Win32.RegistryKey key3;
-                key3 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(LicenseMan.registry2);
-                Trace.Assert(key3 != null);
-                key3.SetValue("CommandBarTop", _commandBar.Top, Microsoft.Win32.RegistryValueKind.DWord);
-                key3.SetValue("CommandBarLeft", _commandBar.Left, Microsoft.Win32.RegistryValueKind.DWord);
-                key3.SetValue("CommandBarVisible", _commandBar.Visible, Microsoft.Win32.RegistryValueKind.DWord);
-                key3.SetValue("CommandBarPosition", _commandBar.Position, Microsoft.Win32.RegistryValueKind.DWord);
-                key3.SetValue("CommandBarRowIndex", _commandBar.RowIndex, Microsoft.Win32.RegistryValueKind.DWord);
-                key3.Close();
+                Microsoft.Win32.RegistryKey key;
+                key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(LicenseMan.registry2);
+                Trace.Assert(key != null);
+                key.SetValue("CommandBarTop", _commandBar.Top, Microsoft.Win32.RegistryValueKind.DWord);
+                key.SetValue("CommandBarLeft", _commandBar.Left, Microsoft.Win32.RegistryValueKind.DWord);
+                key.SetValue("CommandBarVisible", _commandBar.Visible, Microsoft.Win32.RegistryValueKind.DWord);
+                key.SetValue("CommandBarPosition", _commandBar.Position, Microsoft.Win32.RegistryValueKind.DWord);
+                key.SetValue("CommandBarRowIndex", _commandBar.RowIndex, Microsoft.Win32.RegistryValueKind.DWord);
+                key.Close();
             }
         }
 
@@ -328,7 +328,7 @@ namespace ralvario
             }
         }
 
-        public void releasetest()
+        public void releaseItem()
         {
             if (_prevItem != null)
             {

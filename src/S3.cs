@@ -100,9 +100,9 @@ namespace ralvario
                 }
                 else if (x.ErrorCode == "NoSuchBucket")
                 {
-                    DialogResult response1 = MessageBox.Show("Bucket " + bucketName + " does not exist. Do you want to create it?",
+                    DialogResult result = MessageBox.Show("Bucket " + bucketName + " does not exist. Do you want to create it?",
                         "RalvaRio AttachmentManager", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-                    if (response1 == DialogResult.OK)
+                    if (result == DialogResult.OK)
                     {
                         try
                         {
@@ -252,19 +252,19 @@ namespace ralvario
 
             string rawfile = null;
             bool enc = (features & (int)CloudFeatures.ENCRYPT) > 0;
-            bool compre = (features & (int)CloudFeatures.COMPRESS) > 0;
-            bool compra = (features & (int)CloudFeatures.COMPRESSPARTIAL) > 0;
-            bool arch = (features & (int)CloudFeatures.ARCHIVE) > 0;
+            bool compress = (features & (int)CloudFeatures.COMPRESS) > 0;
+            bool compressPartial = (features & (int)CloudFeatures.COMPRESSPARTIAL) > 0;
+            bool archive = (features & (int)CloudFeatures.ARCHIVE) > 0;
 
-            if (compre) key = key + ".gz";
+            if (compress) key = key + ".gz";
             if (enc) key = key + ".encrypt";
-            if (arch || compra) key = key + ".zip";
+            if (archive || compressPartial) key = key + ".zip";
 
-            if (compre)
+            if (compress)
             {
                 rawfile = downloadfile + ".gz";
             }
-            else if (arch || compra)
+            else if (archive || compressPartial)
             {
                 rawfile = downloadfile + ".zip";
             }
@@ -325,7 +325,7 @@ namespace ralvario
                 throw;
             }
 
-            if (compre)
+            if (compress)
             {
                 try
                 {                
@@ -344,7 +344,7 @@ namespace ralvario
                 }
             }
 
-            if (arch || compra)
+            if (archive || compressPartial)
             {
                 try
                 {  
@@ -385,14 +385,14 @@ namespace ralvario
                     request.Headers.Add("x-amz-security-token",
                         string.Format("{0},{1}", Config.usertoken, "{ProductToken}PRODUCT_TOKEN_PLACEHOLDER"));
 
-                    long maxday = ((2112912000000L - (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds));
+                    long maxExpiry = ((2112912000000L - (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds));
 
                     long expiry = (long)days * 24L * 60L * 60L * 1000L;
 
                     long exp = 0;
-                    if (days == 0 || expiry > maxday)
+                    if (days == 0 || expiry > maxExpiry)
                     {
-                        exp = maxday;
+                        exp = maxExpiry;
                     }
                     else
                     {
@@ -444,13 +444,13 @@ namespace ralvario
         public static void delete(string bucket, string key, int features)
         {
             bool enc = (features & (int)CloudFeatures.ENCRYPT) > 0;
-            bool compre = (features & (int)CloudFeatures.COMPRESS) > 0;
+            bool compress = (features & (int)CloudFeatures.COMPRESS) > 0;
             bool archive = (features & (int)CloudFeatures.ARCHIVE) > 0;
-            bool compra = (features & (int)CloudFeatures.COMPRESSPARTIAL) > 0;
+            bool compressPartial = (features & (int)CloudFeatures.COMPRESSPARTIAL) > 0;
 
-            if (compre) key = key + ".gz";
+            if (compress) key = key + ".gz";
             if (enc) key = key + ".encrypt";
-            if (archive || compra) key = key + ".zip";
+            if (archive || compressPartial) key = key + ".zip";
 
             key = HttpUtility.UrlPathEncode(key);
 
@@ -510,8 +510,8 @@ namespace ralvario
             if (epos < 0) return false;
             int epos1 = url.Substring(epos).IndexOf('&');
             if (epos1 < 16) return false;
-            string avk = url.Substring(epos + 16, epos1 - 16);
-            if (avk != Config.awsAccessKeyId)
+            string accessKeyId = url.Substring(epos + 16, epos1 - 16);
+            if (accessKeyId != Config.awsAccessKeyId)
             {
                 return false;
             }

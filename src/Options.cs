@@ -24,7 +24,7 @@ namespace ralvario
 
         /// <summary>
         /// Null means the product is not activated. It is set by activation or read from the
-        /// registry, and it decides whether setVisible enables the settings controls.
+        /// registry, and it decides whether setEnabled enables the settings controls.
         /// </summary>
         private string usertoken;
 
@@ -132,8 +132,8 @@ namespace ralvario
 
             // US unless EU is checked. The same checkbox is stored as "eu", so the region checked
             // here matches the one saved.
-            S3.S3Location eu = S3.S3Location.US;
-            if (this.euCheckbox.Checked) { eu = S3.S3Location.EU; }
+            S3.S3Location location = S3.S3Location.US;
+            if (this.euCheckbox.Checked) { location = S3.S3Location.EU; }
 
             String outmsg = null;
             // The credential check runs before any registry write, so a failed check leaves every
@@ -142,7 +142,7 @@ namespace ralvario
             if (!S3.credentialCheck(this.awsaccessLabel.Text,
                 this.awssecretLabel.Text, this.bucketTextbox.Text.ToLower(),
                 this.usertoken,
-                eu, out outmsg))
+                location, out outmsg))
             {
                 MessageBox.Show(outmsg);
 
@@ -169,8 +169,7 @@ namespace ralvario
                 keyForSettings.SetValue("encrypt", encryptCheckbox.Checked, RegistryValueKind.DWord);
                 keyForSettings.SetValue("compress", compressCheckbox.Checked, RegistryValueKind.DWord);
                 keyForSettings.SetValue("randomkey", randomkeyCheckbox.Checked, RegistryValueKind.DWord);
-                String s=encryptKeyTextbox.Text;
-                keyForSettings.SetValue("encryptkey", s, RegistryValueKind.String);
+                keyForSettings.SetValue("encryptkey", encryptKeyTextbox.Text, RegistryValueKind.String);
             }
             // Every successful save marks S3 as the enabled service.
             keyForSettings.SetValue("enable", Config.SERVICE.S3, RegistryValueKind.DWord);
@@ -241,8 +240,7 @@ namespace ralvario
                 }
                 else
                 {
-                    System.Exception exception = new System.Exception("Attachment Manager setting not saved");
-                    throw exception;
+                    throw new System.Exception("Attachment Manager setting not saved");
                 }
             }
         }
@@ -286,7 +284,6 @@ namespace ralvario
             Type type;
             Type t;
             object objOleObject;
-            object objClientSite;
             //Find the assemblyname for System.Windows.Forms for early binding
             type = typeof(System.Object);
             assemblyName = type.Assembly.CodeBase.Replace("mscorlib.dll", "System.Windows.Forms.dll");
@@ -299,10 +296,8 @@ namespace ralvario
             MethodInfo method = t.GetMethod("GetClientSite");
             //Invoke GetClientSite to obtain a reference to our PropertyPageSite
             objOleObject = method.Invoke(this, null);
-            // Throws InvalidCastException if the client site is not a PropertyPageSite.
-            objClientSite = (Microsoft.Office.Interop.Outlook.PropertyPageSite)objOleObject;
-            //Return Strongly Typed PropertyPageSite
-            return (Microsoft.Office.Interop.Outlook.PropertyPageSite)objClientSite;
+            //Return Strongly Typed PropertyPageSite; throws InvalidCastException if the client site is not a PropertyPageSite.
+            return (Microsoft.Office.Interop.Outlook.PropertyPageSite)objOleObject;
         }
 
         /// <summary>
@@ -435,11 +430,11 @@ namespace ralvario
             // With no token, every settings control is disabled until activation.
             if (this.usertoken == null)
             {
-                setVisible(false);
+                setEnabled(false);
             }
             else
             {
-                setVisible(true);
+                setEnabled(true);
             }
 
             // The control updates above fire Changed and mark the page dirty, so loading ends by
@@ -448,26 +443,25 @@ namespace ralvario
         }
 
         /// <summary>
-        /// Toggles Enabled, not Visible. The activation fields and the About, Help and Register
-        /// buttons are not affected.
+        /// The activation fields and the About, Help and Register buttons are not affected.
         /// </summary>
-        private void setVisible(bool vis)
+        private void setEnabled(bool enabled)
         {
-            this.s3configGroup.Enabled = vis;
+            this.s3configGroup.Enabled = enabled;
 
-            this.enterpriseGroup.Enabled = vis;
+            this.enterpriseGroup.Enabled = enabled;
 
-            this.autoDetachCheckbox.Enabled = vis;
-            this.detachEmbeddedCheckbox.Enabled = vis;
-            this.localcacheTextbox.Enabled = vis;
-            this.browseLocalCacheButton.Enabled = vis;
-            this.localcacheLabel.Enabled = vis;
-            this.subDirPathLabel.Enabled = vis;
-            this.subDirPathButton.Enabled = vis;
-            this.subDirPathTextbox.Enabled = vis;
-            this.sizeLabel.Enabled = vis;
-            this.sizeLabel1.Enabled = vis;
-            this.sizeTextbox.Enabled = vis;
+            this.autoDetachCheckbox.Enabled = enabled;
+            this.detachEmbeddedCheckbox.Enabled = enabled;
+            this.localcacheTextbox.Enabled = enabled;
+            this.browseLocalCacheButton.Enabled = enabled;
+            this.localcacheLabel.Enabled = enabled;
+            this.subDirPathLabel.Enabled = enabled;
+            this.subDirPathButton.Enabled = enabled;
+            this.subDirPathTextbox.Enabled = enabled;
+            this.sizeLabel.Enabled = enabled;
+            this.sizeLabel1.Enabled = enabled;
+            this.sizeTextbox.Enabled = enabled;
         }
 
         /// <summary>
@@ -576,7 +570,7 @@ namespace ralvario
                 this.awsaccessLabel.Text = activateResponse.ActivateDesktopProductResult.AWSAccessKeyId;
                 this.awssecretLabel.Text = activateResponse.ActivateDesktopProductResult.SecretAccessKey;
                 MessageBox.Show("Activation succeeded!");
-                setVisible(true);
+                setEnabled(true);
                 OnDirty(true);
             }
             catch (Amazon.LS.AmazonLSException le)

@@ -50,7 +50,7 @@ namespace Affirma.ThreeSharp.Model
 {
     /// A request names a bucket and a key (the key URL-path-encoded, as callers pass it).
     /// Headers: callers only add x-amz-security-token, which carries a DevPay product/user
-    /// token; it is accepted and not sent (s3rver has no DevPay).
+    /// token; UrlGet signs it into the link, the other calls do not send it (s3rver has no DevPay).
     public class ThreeSharpRequest : IDisposable
     {
         internal string bucket;
@@ -218,10 +218,18 @@ namespace Affirma.ThreeSharp.Query
         /// A query-string link signed here (S3 signature version 2), not by AWSSDK's presigner:
         /// https://BUCKET.s3.amazonaws.com:443/KEY?AWSAccessKeyId=ID&amp;Expires=SECONDS&amp;Signature=SIG,
         /// KEY as passed (URL-path-encoded); S3.downloadImage reads it by fixed offsets.
+        /// The request's x-amz- headers are signed (lowercase name:value, sorted by name), so the
+        /// caller appends each to the link as a query parameter.
         public UrlGetResponse UrlGet(UrlGetRequest request)
         {
             long expires = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds + request.ExpiresIn / 1000;
-            string toSign = "GET\n\n\n" + expires + "\n/" + request.bucket + "/" + request.key;
+            SortedList amz = new SortedList(StringComparer.Ordinal);
+            foreach (DictionaryEntry header in request.Headers)
+                if (header.Key.ToString().ToLowerInvariant().StartsWith("x-amz-"))
+                    amz.Add(header.Key.ToString().ToLowerInvariant(), header.Value);
+            string toSign = "GET\n\n\n" + expires + "\n";
+            foreach (DictionaryEntry header in amz) toSign += header.Key + ":" + header.Value + "\n";
+            toSign += "/" + request.bucket + "/" + request.key;
             string signature;
             using (HMACSHA1 hmac = new HMACSHA1(Encoding.UTF8.GetBytes(config.AwsSecretAccessKey)))
                 signature = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(toSign)));

@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using Extensibility;
 using Microsoft.Office.Core;
@@ -93,6 +94,11 @@ namespace Tests
                 Assert.Equal(0, one.Attachments.Count);
                 Assert.Equal("small.txt", two.Attachments[1].FileName);
                 Assert.Contains("b.bin (30 KB): https://ralvario-tests.s3.amazonaws.com:443/" + subdir("two").Replace(" ", "%20") + "/b.bin?AWSAccessKeyId=S3RVER&", two.Body);
+
+                string link = two.Body.Substring(two.Body.IndexOf("https://")).Split('\r', '\n')[0];
+                using (WebClient web = new WebClient())
+                    Assert.Equal(File.ReadAllBytes(Host.file("b.bin", 30000)), web.DownloadData(link.Replace(
+                        "https://ralvario-tests.s3.amazonaws.com:443/", Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") + "/ralvario-tests/")));
             }
         }
 

@@ -225,8 +225,10 @@ namespace Affirma.ThreeSharp.Query
             long expires = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds + request.ExpiresIn / 1000;
             SortedList amz = new SortedList(StringComparer.Ordinal);
             foreach (DictionaryEntry header in request.Headers)
-                if (header.Key.ToString().ToLowerInvariant().StartsWith("x-amz-"))
-                    amz.Add(header.Key.ToString().ToLowerInvariant(), header.Value);
+            {
+                string name = header.Key.ToString().ToLowerInvariant();
+                if (name.StartsWith("x-amz-")) amz.Add(name, header.Value);
+            }
             string toSign = "GET\n\n\n" + expires + "\n";
             foreach (DictionaryEntry header in amz) toSign += header.Key + ":" + header.Value + "\n";
             toSign += "/" + request.bucket + "/" + request.key;
